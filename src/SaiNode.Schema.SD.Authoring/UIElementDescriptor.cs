@@ -1,0 +1,5 @@
+namespace SaiNode.Schema.SD.Authoring {
+    public enum UIElementDescriptor : uint {
+        GameControllerButtonBand
+    }
+}

@@ -1,0 +1,6 @@
+namespace SaiNode.Schema.SD.Directional {
+    public enum AxisDirection {
+        Left,
+        Right
+    }
+}

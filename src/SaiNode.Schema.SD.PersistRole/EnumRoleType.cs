@@ -1,0 +1,6 @@
+namespace SaiNode.Schema.SD.PersistRole {
+    public enum EnumRoleType {
+        Range,
+        Directional
+    }
+}

@@ -1,0 +1,8 @@
+namespace Saitek.Devices.FeatureMapping {
+    public enum Id {
+        Profile,
+        MouseLock,
+        ScrollForwards,
+        DpiCycling
+    }
+}

@@ -1,0 +1,5 @@
+namespace Saitek.Devices.Sensors {
+    public enum SupportedSensors {
+        LM78
+    }
+}
