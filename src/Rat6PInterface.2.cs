@@ -393,14 +393,14 @@ namespace RAT6P {
         }
 
         /// <summary>
-        /// The cache is replaced only after the device acknowledges the write. The slot must
-        /// already be cached through GetProfileData, because the list is not created here.
+        /// The cache is replaced, or created for a slot not cached yet, only after the device
+        /// acknowledges the write.
         /// </summary>
         public bool SetProfileData(byte profileSlot, byte[] profileData) {
             bool success = false;
 
             if (WriteProfileData(profileSlot, profileData)) {
-                m_profileData[profileSlot].Clear();
+                m_profileData[profileSlot] = new List<byte>();
                 m_profileData[profileSlot].AddRange(profileData);
                 success = true;
             }
