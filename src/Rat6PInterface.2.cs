@@ -97,6 +97,23 @@ namespace RAT6P {
 
 
         /// <summary>
+        /// The buttons a feature can be mapped to, indexed by FeatureMap assignment.
+        /// </summary>
+        private ButtonId[] m_featureMappingButtons = new ButtonId[] {
+                                                          ButtonId.RightMouseButton,
+                                                          ButtonId.ScrollWheelClick,
+                                                          ButtonId.Back,
+                                                          ButtonId.Forwards,
+                                                          ButtonId.PrecisionAimButton,
+                                                          ButtonId.DpiUpButton,
+                                                          ButtonId.DpiDownButton,
+                                                          ButtonId.ThumbWheelLeft,
+                                                          ButtonId.ThumbWheelRight,
+                                                          ButtonId.ScrollWheelForwards,
+                                                          ButtonId.ScrollWheelBack
+                                                      };
+
+        /// <summary>
         /// Per-slot cache of the profile image; null until the first successful read.
         /// </summary>
         private List<byte>[] m_profileData = new List<byte>[NUMBER_OF_PROFILE_SLOTS];
@@ -1319,24 +1336,10 @@ namespace RAT6P {
         /// <summary>
         /// Writes each assigned feature's function code into the first byte of its button's record.
         /// DpiCycling also writes the precision-aim Y and X, in hundreds, into the next two bytes.
-        /// featureMappingButtons lists ThumbWheelLeft before ThumbWheelRight, so the assignment
+        /// m_featureMappingButtons lists ThumbWheelLeft before ThumbWheelRight, so the assignment
         /// index does not follow the enum order. An assignment above 10 throws.
         /// </summary>
         private List<ButtonId> UpdateProfileDataForFeatureMapping(byte[] profileData, int index) {
-
-            var featureMappingButtons = new ButtonId[] {
-                                                          ButtonId.RightMouseButton,
-                                                          ButtonId.ScrollWheelClick,
-                                                          ButtonId.Back,
-                                                          ButtonId.Forwards,
-                                                          ButtonId.PrecisionAimButton,
-                                                          ButtonId.DpiUpButton,
-                                                          ButtonId.DpiDownButton,
-                                                          ButtonId.ThumbWheelLeft,
-                                                          ButtonId.ThumbWheelRight,
-                                                          ButtonId.ScrollWheelForwards,
-                                                          ButtonId.ScrollWheelBack
-                                                      };
 
             var functionCodes = new Dictionary<Id, byte>
                                   {
@@ -1353,7 +1356,7 @@ namespace RAT6P {
                 byte featureAssignment = m_sensorSettings.FeatureMap.GetFeatureAssignment(featureId);
                 if (featureAssignment != 0xFF) {
                     foreach (ButtonId buttonId in m_buttonIdMap) {
-                        if (buttonId == featureMappingButtons[featureAssignment]) {
+                        if (buttonId == m_featureMappingButtons[featureAssignment]) {
                             profileData[i] = functionCodes[featureId];
                             if (featureId == Id.DpiCycling) {
                                 var yVal = m_sensorSettings.PrecisionAim.Value.YAxis;
@@ -1366,9 +1369,9 @@ namespace RAT6P {
                         i += 5;
                     }
                 }else {
-                    // An unassigned feature sets the first byte of its default button to 0xFF;
-                    // Profile has no default button. Here the address comes from the enum value
-                    // through getButtonAddr.
+                    // An unassigned feature sets the first byte of its default button's record to
+                    // 0xFF; Profile has no default button. The record lies at the button's
+                    // position in m_buttonIdMap.
                     ButtonId buttonId = new Dictionary<Id, ButtonId> {
                                                                            {Id.Profile , ButtonId.UnSelected},
                                                                            {Id.MouseLock , ButtonId.DpiDownButton},
@@ -1376,7 +1379,7 @@ namespace RAT6P {
                                                                            {Id.DpiCycling , ButtonId.PrecisionAimButton},
                                                                        }[featureId];  
                     if(buttonId != ButtonId.UnSelected){
-                        int buttonIndex = getButtonAddr((byte)buttonId);
+                        int buttonIndex = getButtonAddr(Array.IndexOf(m_buttonIdMap, buttonId));
                         profileData[buttonIndex] = 0xFF;   
                     }
                 }
@@ -1385,7 +1388,7 @@ namespace RAT6P {
         }
 
         /// <summary>
-        /// Enum value 5 gives 0x50 + 25 = 0x69.
+        /// Takes a position in m_buttonIdMap: position 5 gives 0x50 + 25 = 0x69.
         /// </summary>
         private int getButtonAddr(int buttonId){
             return (INDEX_BUTTON + (((int)buttonId)* 5));
@@ -1431,10 +1434,19 @@ namespace RAT6P {
             }
         }
 
+        /// <summary>
+        /// Buttons that carry both a programmed command and a feature mapping lost the mapping to
+        /// the command, so the feature mapped to that button is unassigned.
+        /// </summary>
         private void UpdateProfileSettingPage(List<ButtonId> assignedProgrammingButtonIds, List<ButtonId> assignedFeatureMappingButtonIds) {
             foreach (var intersect in assignedProgrammingButtonIds.AsQueryable().Intersect(assignedFeatureMappingButtonIds))
             {
-                
+                foreach (Id featureId in Enum.GetValues(typeof(Id))) {
+                    byte featureAssignment = m_sensorSettings.FeatureMap.GetFeatureAssignment(featureId);
+                    if ((featureAssignment != 0xFF) && (m_featureMappingButtons[featureAssignment] == intersect)) {
+                        m_sensorSettings.FeatureMap.SetFeatureAssignment(featureId, 0xFF);
+                    }
+                }
             }
         }
 
