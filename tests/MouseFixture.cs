@@ -25,7 +25,7 @@ namespace Rat6P.Tests {
         protected readonly Rat6PInterface Rat;
 
         protected MouseFixture() {
-            SensorSettings.SettingsFile = Path.Combine(Path.GetTempPath(), "rat6p-tests", Guid.NewGuid() + ".bin");
+            SensorSettings.SettingsFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin");
             Application.Idle += Event_Idle;
             Rat = new Rat6PInterface();
             HidLayer.Plug(Mouse);
@@ -35,6 +35,7 @@ namespace Rat6P.Tests {
             Rat.Dispose();
             HidLayer.Unplug(LINK);
             Application.Idle -= Event_Idle;
+            File.Delete(SensorSettings.SettingsFile);
         }
 
         private void Event_Idle(object sender, EventArgs e) {
