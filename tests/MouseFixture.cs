@@ -31,6 +31,12 @@ namespace Rat6P.Tests {
             HidLayer.Plug(Mouse);
         }
 
+        protected SensorSettings Settings {
+            get {
+                return (SensorSettings)Rat.GetSensorSettings();
+            }
+        }
+
         public void Dispose() {
             Rat.Dispose();
             HidLayer.Unplug(LINK);

@@ -5,7 +5,6 @@ using System.Linq;
 using Pr0fileEditorForms;
 using RAT6P;
 using RAT6P.Pages.Programming;
-using RAT6P.Pages.Programming.PMW3389;
 using Saitek.Devices.FeatureMapping;
 using Saitek.ProfileControl;
 using Saitek.ProfileControl.StoredProfiles;
@@ -47,12 +46,6 @@ namespace Rat6P.Tests {
         private byte[] Record(byte profileSlot, ButtonId buttonId) {
             int position = Array.IndexOf(new[] { ButtonId.Undefined, ButtonId.RightMouseButton, ButtonId.ScrollWheelClick, ButtonId.Back, ButtonId.Forwards, ButtonId.Undefined, ButtonId.PrecisionAimButton, ButtonId.DpiUpButton, ButtonId.DpiDownButton, ButtonId.ThumbWheelRight, ButtonId.ThumbWheelLeft, ButtonId.ScrollWheelBack, ButtonId.ScrollWheelForwards }, buttonId);
             return Mouse.GetImage(profileSlot).Skip(0x50 + (position * 5)).Take(5).ToArray();
-        }
-
-        private SensorSettings Settings {
-            get {
-                return (SensorSettings)Rat.GetSensorSettings();
-            }
         }
 
         [Fact]

@@ -7,12 +7,6 @@ using Xunit;
 
 namespace Rat6P.Tests {
     public class SensorTests : MouseFixture {
-        private SensorSettings Settings {
-            get {
-                return (SensorSettings)Rat.GetSensorSettings();
-            }
-        }
-
         [Fact]
         public void TheLiftHeightIsWrittenToEverySlot() {
             Settings.SensorData.LiftHeight.Value = LiftHeight.Distance.Height_2_5mm;
