@@ -115,7 +115,7 @@ namespace Stubs {
                     break;
 
                 case 0x06:
-                    if (profileSlot != 0x07) {
+                    if (report[3] != 0x07) {
                         return 1;
                     }
                     SendInput(0x03, 0xAB, 0x00);
