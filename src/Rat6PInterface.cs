@@ -124,7 +124,7 @@ namespace RAT6P {
 
         public event EventHandler CalibrateFailed;
 
-        private byte m_selectedProfleSlot;
+        private byte m_selectedProfileSlot;
 
         /// <summary>
         /// 0xFF means no DPI level has been reported for that slot.
@@ -176,7 +176,7 @@ namespace RAT6P {
         public int ButtonFor { get; set; }
 
         /// <summary>
-        /// Queries the device on every read and also updates m_selectedProfleSlot. Returns 0xFF
+        /// Queries the device on every read and also updates m_selectedProfileSlot. Returns 0xFF
         /// when the query fails.
         /// </summary>
         public override byte SelectedProfile {
@@ -303,7 +303,7 @@ namespace RAT6P {
                                 (data[1] == 0xC6)
                                 ) {
                                 profileSlot = data[2];
-                                m_selectedProfleSlot = profileSlot;
+                                m_selectedProfileSlot = profileSlot;
                                 success = true;
                             }
                             else {
@@ -330,7 +330,7 @@ namespace RAT6P {
                 if (this.ProfileDevice != null) {
                     byte[] reportByte = { 0x0C, 0xC4, 0x07, profileSlot };
                     if (this.ProfileDevice.SetFeature(reportByte) == 0) {
-                        m_selectedProfleSlot = profileSlot;
+                        m_selectedProfileSlot = profileSlot;
                         success = true;
                     }
                 }
@@ -429,7 +429,7 @@ namespace RAT6P {
         /// Uses the last recorded slot, which starts at 0, without querying the device.
         /// </summary>
         public byte[] GetCurrentProfileData() {
-            return GetProfileData(m_selectedProfleSlot);
+            return GetProfileData(m_selectedProfileSlot);
         }
 
         /// <summary>
@@ -759,9 +759,9 @@ namespace RAT6P {
             }
 
             if ((e.Data[0] == 0x03) && (e.Data[1] == 0xA3)) {
-                // The level is stored for the slot last recorded in m_selectedProfleSlot, not a
+                // The level is stored for the slot last recorded in m_selectedProfileSlot, not a
                 // slot named in the report.
-                m_selectedDpiLevel[m_selectedProfleSlot] = e.Data[2];
+                m_selectedDpiLevel[m_selectedProfileSlot] = e.Data[2];
             }
         }
 
@@ -1119,7 +1119,7 @@ namespace RAT6P {
         /// distinct keys at three, because keycodes holds only three.
         /// </summary>
         private void UpdateProfileDataForButtonKeyboard(byte[] profileData, int index, ButtonId buttonId, Profile storedProfile) {
-            byte modifiers1 = 0x00;
+            byte modifiers = 0x00;
             var keycodes = new byte[3];
 
             ProgrammableSection programmableSection = storedProfile.ProgrammableSections[(byte)buttonId];
@@ -1134,7 +1134,7 @@ namespace RAT6P {
                                 if ((action.Usage >= 0xE0) && (action.Usage <= 0xE7)) {
                                     // Modifier usage 0xE0 to 0xE7 sets bit 0 to 7; 0xE1 and 0xE5
                                     // together give 0x22.
-                                    modifiers1 |= (byte)(1 << (action.Usage - 0xE0));
+                                    modifiers |= (byte)(1 << (action.Usage - 0xE0));
                                 }
                                 else {
                                     if ((action.Usage >= 0x04) && (action.Usage <= 0x6E)) {
@@ -1148,7 +1148,7 @@ namespace RAT6P {
             }
 
             profileData[index++] = 0x02;
-            profileData[index++] = modifiers1;
+            profileData[index++] = modifiers;
             profileData[index++] = keycodes[0];
             profileData[index++] = keycodes[1];
             profileData[index++] = keycodes[2];
@@ -1390,8 +1390,8 @@ namespace RAT6P {
         /// <summary>
         /// Takes a position in m_buttonIdMap: position 5 gives 0x50 + 25 = 0x69.
         /// </summary>
-        private int getButtonAddr(int buttonId){
-            return (INDEX_BUTTON + (((int)buttonId)* 5));
+        private int getButtonAddr(int buttonPosition){
+            return (INDEX_BUTTON + (buttonPosition * 5));
         }
 
         /// <summary>
@@ -1429,8 +1429,8 @@ namespace RAT6P {
         /// the mapping, so the command is removed from that control.
         /// </summary>
         private void UpdateProgrammingPage(List<ButtonId> assignedProgrammingButtonIds, List<ButtonId> assignedFeatureMappingButtonIds) {
-            foreach (var intersect in assignedProgrammingButtonIds.AsQueryable().Intersect(assignedFeatureMappingButtonIds)) {
-                ProfileOperations.RemoveCommandFromControl(ControlAssignments[(int)intersect].Id, (uint)ControlAssignments[(int)intersect].Band);
+            foreach (var buttonId in assignedProgrammingButtonIds.AsQueryable().Intersect(assignedFeatureMappingButtonIds)) {
+                ProfileOperations.RemoveCommandFromControl(ControlAssignments[(int)buttonId].Id, (uint)ControlAssignments[(int)buttonId].Band);
             }
         }
 
@@ -1439,11 +1439,11 @@ namespace RAT6P {
         /// the command, so the feature mapped to that button is unassigned.
         /// </summary>
         private void UpdateProfileSettingPage(List<ButtonId> assignedProgrammingButtonIds, List<ButtonId> assignedFeatureMappingButtonIds) {
-            foreach (var intersect in assignedProgrammingButtonIds.AsQueryable().Intersect(assignedFeatureMappingButtonIds))
+            foreach (var buttonId in assignedProgrammingButtonIds.AsQueryable().Intersect(assignedFeatureMappingButtonIds))
             {
                 foreach (Id featureId in Enum.GetValues(typeof(Id))) {
                     byte featureAssignment = m_sensorSettings.FeatureMap.GetFeatureAssignment(featureId);
-                    if ((featureAssignment != 0xFF) && (m_featureMappingButtons[featureAssignment] == intersect)) {
+                    if ((featureAssignment != 0xFF) && (m_featureMappingButtons[featureAssignment] == buttonId)) {
                         m_sensorSettings.FeatureMap.SetFeatureAssignment(featureId, 0xFF);
                     }
                 }
@@ -1471,20 +1471,20 @@ namespace RAT6P {
                         else {
                             // Grouping by usage makes the press and release of one key count once.
                             var groupedActions = actionBlock.Children.GroupBy(a => a.Usage).Select(g => g.First()).ToList();
-                            int functionCodeCountKB = groupedActions.Count(a => a.EndPoint == Action.EndPointType.Key);
+                            int keyEndPointCount = groupedActions.Count(a => a.EndPoint == Action.EndPointType.Key);
                             int timeouts = actionBlock.Children.Count(a => a.Timeout != 0);
 
-                            if (functionCodeCountKB == groupedActions.Count) {
-                                int modifierActionCountMouse = groupedActions.Count(a => (a.Usage >= 0xE0) && (a.Usage <= 0xE7));
-                                int keyActionCountMouse = groupedActions.Count(a => (a.Usage >= 0x04) && (a.Usage <= 0x6E));
+                            if (keyEndPointCount == groupedActions.Count) {
+                                int modifierCount = groupedActions.Count(a => (a.Usage >= 0xE0) && (a.Usage <= 0xE7));
+                                int keyCount = groupedActions.Count(a => (a.Usage >= 0x04) && (a.Usage <= 0x6E));
 
                                 // Ctrl+C pressed and released is four actions over two usages; 2 ×
                                 // 2 ≥ 4, so it becomes a keyboard record. C tapped twice is four
                                 // actions over one usage; 2 < 4, so it becomes a macro.
-                                if (modifierActionCountMouse <= 4 &&
-                                    keyActionCountMouse <= 3 &&
+                                if (modifierCount <= 4 &&
+                                    keyCount <= 3 &&
                                     timeouts == 0 &&
-                                    ((modifierActionCountMouse + keyActionCountMouse) * 2 >= actionBlock.Children.Count)) {
+                                    ((modifierCount + keyCount) * 2 >= actionBlock.Children.Count)) {
                                     functionCode = FUNCTIONCODE_KEYBOARD;
                                     break;
                                 }
