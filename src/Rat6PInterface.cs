@@ -189,7 +189,7 @@ namespace RAT6P {
 
         public override string XmlRootTag {
             get {
-                return "RAT6P";
+                return XML_ROOT_TAG;
             }
         }
 
@@ -834,7 +834,7 @@ namespace RAT6P {
                 // Resetting first makes buttons that are no longer programmed or mapped go back to
                 // their defaults. The 13 five-byte records run from 0x50 to 0x90, clear of the
                 // lighting block at 0xA0.
-                ResetProfileDataForButton(profileData, 0x50);
+                ResetProfileDataForButton(profileData, INDEX_BUTTON);
 
                 // Whichever pass runs second overwrites the first pass's function byte on a shared
                 // button. With ButtonFor 2 or 3 the feature mapping wins, and the programmed
@@ -842,14 +842,14 @@ namespace RAT6P {
                 // commands win.
                 if ((ButtonFor == 0x02) || (ButtonFor == 0x03))
                 {
-                    var assignedProgrammingButtonIds = UpdateProfileDataForButton(profileData, 0x50, storedProfile);
-                    var assignedFeatureMappingButtonIds = UpdateProfileDataForFeatureMapping(profileData, 0x50);
+                    var assignedProgrammingButtonIds = UpdateProfileDataForButton(profileData, INDEX_BUTTON, storedProfile);
+                    var assignedFeatureMappingButtonIds = UpdateProfileDataForFeatureMapping(profileData, INDEX_BUTTON);
 
                     UpdateProgrammingPage(assignedProgrammingButtonIds, assignedFeatureMappingButtonIds);
                 }
                 else {
-                    var assignedFeatureMappingButtonIds = UpdateProfileDataForFeatureMapping(profileData, 0x50);
-                    var assignedProgrammingButtonIds = UpdateProfileDataForButton(profileData, 0x50, storedProfile);
+                    var assignedFeatureMappingButtonIds = UpdateProfileDataForFeatureMapping(profileData, INDEX_BUTTON);
+                    var assignedProgrammingButtonIds = UpdateProfileDataForButton(profileData, INDEX_BUTTON, storedProfile);
 
                     UpdateProfileSettingPage(assignedProgrammingButtonIds, assignedFeatureMappingButtonIds);
                 }
@@ -1107,7 +1107,7 @@ namespace RAT6P {
                             break;
                     }
                 }
-                index += 5;
+                index += BUTTON_LENGTH;
             }
 
             return assignedProgrammingButtonIds;
@@ -1354,7 +1354,7 @@ namespace RAT6P {
             foreach (Id featureId in functionCodes.Keys) {
                 int i = index;
                 byte featureAssignment = m_sensorSettings.FeatureMap.GetFeatureAssignment(featureId);
-                if (featureAssignment != 0xFF) {
+                if (featureAssignment != FeatureMap.UNASSIGNED) {
                     foreach (ButtonId buttonId in m_buttonIdMap) {
                         if (buttonId == m_featureMappingButtons[featureAssignment]) {
                             profileData[i] = functionCodes[featureId];
@@ -1366,7 +1366,7 @@ namespace RAT6P {
                             }
                             assignedFeatureMappingButtonIds.Add(buttonId);
                         }
-                        i += 5;
+                        i += BUTTON_LENGTH;
                     }
                 }else {
                     // An unassigned feature sets the first byte of its default button's record to
@@ -1391,7 +1391,7 @@ namespace RAT6P {
         /// Takes a position in m_buttonIdMap: position 5 gives 0x50 + 25 = 0x69.
         /// </summary>
         private int getButtonAddr(int buttonPosition){
-            return (INDEX_BUTTON + (buttonPosition * 5));
+            return (INDEX_BUTTON + (buttonPosition * BUTTON_LENGTH));
         }
 
         /// <summary>
@@ -1417,9 +1417,9 @@ namespace RAT6P {
 
             foreach (var buttonId in m_buttonIdMap) {
                 if (buttonId != ButtonId.Undefined) {
-                    Array.Copy(dataByteDictionary[buttonId], 0, profileData, index, 0x05);
+                    Array.Copy(dataByteDictionary[buttonId], 0, profileData, index, BUTTON_LENGTH);
                 }
-                index += 5;
+                index += BUTTON_LENGTH;
             }
             
         }
@@ -1443,8 +1443,8 @@ namespace RAT6P {
             {
                 foreach (Id featureId in Enum.GetValues(typeof(Id))) {
                     byte featureAssignment = m_sensorSettings.FeatureMap.GetFeatureAssignment(featureId);
-                    if ((featureAssignment != 0xFF) && (m_featureMappingButtons[featureAssignment] == buttonId)) {
-                        m_sensorSettings.FeatureMap.SetFeatureAssignment(featureId, 0xFF);
+                    if ((featureAssignment != FeatureMap.UNASSIGNED) && (m_featureMappingButtons[featureAssignment] == buttonId)) {
+                        m_sensorSettings.FeatureMap.SetFeatureAssignment(featureId, FeatureMap.UNASSIGNED);
                     }
                 }
             }
