@@ -133,7 +133,7 @@ namespace RAT6P {
 
         public Rat6PInterface()
           : 
-            base((byte)NUMBER_OF_PROFILE_SLOTS, (byte)PROGRAMMABLE_SECTION_COUNT, RAT6P_ALIAS, RAT6P_BALIAS) {
+            base(NUMBER_OF_PROFILE_SLOTS, PROGRAMMABLE_SECTION_COUNT, RAT6P_ALIAS, RAT6P_BALIAS) {
             m_sensorSettings = new Pages.Programming.PMW3389.SensorSettings();
 
             Sensor = SupportedSensors.LM78;
@@ -985,11 +985,11 @@ namespace RAT6P {
                                                         macroStepData.Add(0x03);
                                                         macroStepData.Add((byte)(action.Usage & 0xFF));
                                                         macroStepData.Add((byte)(action.Usage >> 8));
-                                                        macroStepData.Add((byte)0x00);
-                                                        macroStepData.Add((byte)0x03);
-                                                        macroStepData.Add((byte)0x00);
-                                                        macroStepData.Add((byte)0x00);
-                                                        macroStepData.Add((byte)0x00);
+                                                        macroStepData.Add(0x00);
+                                                        macroStepData.Add(0x03);
+                                                        macroStepData.Add(0x00);
+                                                        macroStepData.Add(0x00);
+                                                        macroStepData.Add(0x00);
                                                         break;
                                                 }
                                             }
@@ -1176,9 +1176,9 @@ namespace RAT6P {
 					case LedEffect.EffectType.On: {
 								profileData[index++] = 0x01;
 								profileData[index++] = (byte) m_sensorSettings.LedEffect.Brightness;
-					            profileData[index++] = (byte) m_sensorSettings.ColourZones[colorZoneMapIndex].R;
-					            profileData[index++] = (byte) m_sensorSettings.ColourZones[colorZoneMapIndex].G;
-					            profileData[index++] = (byte) m_sensorSettings.ColourZones[colorZoneMapIndex].B;
+					            profileData[index++] = m_sensorSettings.ColourZones[colorZoneMapIndex].R;
+					            profileData[index++] = m_sensorSettings.ColourZones[colorZoneMapIndex].G;
+					            profileData[index++] = m_sensorSettings.ColourZones[colorZoneMapIndex].B;
 					            index += 186;
 						    }
 						    break;
@@ -1193,9 +1193,9 @@ namespace RAT6P {
                                 index += 4;
                                 profileData[index++] = 0x01;
                                 profileData[index++] = (byte) m_sensorSettings.LedEffect.Brightness;
-					            profileData[index++] = (byte) m_sensorSettings.ColourZones[colorZoneMapIndex].R;
-					            profileData[index++] = (byte) m_sensorSettings.ColourZones[colorZoneMapIndex].G;
-					            profileData[index++] = (byte) m_sensorSettings.ColourZones[colorZoneMapIndex].B;
+					            profileData[index++] = m_sensorSettings.ColourZones[colorZoneMapIndex].R;
+					            profileData[index++] = m_sensorSettings.ColourZones[colorZoneMapIndex].G;
+					            profileData[index++] = m_sensorSettings.ColourZones[colorZoneMapIndex].B;
 					            index += 175;
 						    }
 						    break;
@@ -1251,19 +1251,19 @@ namespace RAT6P {
 					            // Marquee always uses colour zones 0, 1 and 2, so it needs at
 					            // least three colour zones.
 					            profileData[index++] = (byte) m_sensorSettings.LedEffect.Brightness;
-					            profileData[index++] = (byte) m_sensorSettings.ColourZones[0].R;
-					            profileData[index++] = (byte) m_sensorSettings.ColourZones[0].G;
-					            profileData[index++] = (byte) m_sensorSettings.ColourZones[0].B;
+					            profileData[index++] = m_sensorSettings.ColourZones[0].R;
+					            profileData[index++] = m_sensorSettings.ColourZones[0].G;
+					            profileData[index++] = m_sensorSettings.ColourZones[0].B;
 
 					            profileData[index++] = (byte) m_sensorSettings.LedEffect.Brightness;
-					            profileData[index++] = (byte) m_sensorSettings.ColourZones[1].R;
-					            profileData[index++] = (byte) m_sensorSettings.ColourZones[1].G;
-					            profileData[index++] = (byte) m_sensorSettings.ColourZones[1].B;
+					            profileData[index++] = m_sensorSettings.ColourZones[1].R;
+					            profileData[index++] = m_sensorSettings.ColourZones[1].G;
+					            profileData[index++] = m_sensorSettings.ColourZones[1].B;
 
 					            profileData[index++] = (byte) m_sensorSettings.LedEffect.Brightness;
-					            profileData[index++] = (byte) m_sensorSettings.ColourZones[2].R;
-					            profileData[index++] = (byte) m_sensorSettings.ColourZones[2].G;
-					            profileData[index++] = (byte) m_sensorSettings.ColourZones[2].B; 
+					            profileData[index++] = m_sensorSettings.ColourZones[2].R;
+					            profileData[index++] = m_sensorSettings.ColourZones[2].G;
+					            profileData[index++] = m_sensorSettings.ColourZones[2].B; 
 					            
                                 index += 28;
                             }
@@ -1278,43 +1278,26 @@ namespace RAT6P {
 
 					            profileData[index++] = (byte) (this.m_sensorSettings.LedEffect.Speed / this.m_sensorSettings.ColourZones.Count & 0xFF);
 					            profileData[index++] = (byte) (this.m_sensorSettings.LedEffect.Speed / this.m_sensorSettings.ColourZones.Count >> 8);
-					            profileData[index++] = (byte) (this.m_sensorSettings.LedEffect.Speed / this.m_sensorSettings.ColourZones.Count & 0xFF)
-					                                        ;
+					            profileData[index++] = (byte) (this.m_sensorSettings.LedEffect.Speed / this.m_sensorSettings.ColourZones.Count & 0xFF);
 					            profileData[index++] = (byte) (this.m_sensorSettings.LedEffect.Speed / this.m_sensorSettings.ColourZones.Count >> 8);
 
                                 profileData[index++] = 0x3;
                                 index += 4;
 
 					            profileData[index++] = (byte) m_sensorSettings.LedEffect.Brightness;
-					            profileData[index++] = (byte) m_sensorSettings.ColourZones[(i + 0) % this.m_sensorSettings.ColourZones.Count].R;
-					            profileData[index++] = (byte)
-										                   m_sensorSettings.ColourZones[
-											                   (i + 0) % this.m_sensorSettings.ColourZones.Count].G;
-					            profileData[index++] = (byte)
-										                   m_sensorSettings.ColourZones[
-											                   (i + 0) % this.m_sensorSettings.ColourZones.Count].B;
+					            profileData[index++] = m_sensorSettings.ColourZones[(i + 0) % this.m_sensorSettings.ColourZones.Count].R;
+					            profileData[index++] = m_sensorSettings.ColourZones[(i + 0) % this.m_sensorSettings.ColourZones.Count].G;
+					            profileData[index++] = m_sensorSettings.ColourZones[(i + 0) % this.m_sensorSettings.ColourZones.Count].B;
 					            
                                 profileData[index++] = (byte) m_sensorSettings.LedEffect.Brightness;
-					            profileData[index++] = (byte)
-										                   m_sensorSettings.ColourZones[
-											                   (i + 1) % this.m_sensorSettings.ColourZones.Count].R;
-					            profileData[index++] = (byte)
-										                   m_sensorSettings.ColourZones[
-											                   (i + 1) % this.m_sensorSettings.ColourZones.Count].G;
-					            profileData[index++] = (byte)
-										                   m_sensorSettings.ColourZones[
-											                   (i + 1) % this.m_sensorSettings.ColourZones.Count].B;
+					            profileData[index++] = m_sensorSettings.ColourZones[(i + 1) % this.m_sensorSettings.ColourZones.Count].R;
+					            profileData[index++] = m_sensorSettings.ColourZones[(i + 1) % this.m_sensorSettings.ColourZones.Count].G;
+					            profileData[index++] = m_sensorSettings.ColourZones[(i + 1) % this.m_sensorSettings.ColourZones.Count].B;
 					            
                                 profileData[index++] = (byte) m_sensorSettings.LedEffect.Brightness;
-					            profileData[index++] = (byte)
-										                   m_sensorSettings.ColourZones[
-											                   (i + 2) % this.m_sensorSettings.ColourZones.Count].R;
-					            profileData[index++] = (byte)
-										                   m_sensorSettings.ColourZones[
-											                   (i + 2) % this.m_sensorSettings.ColourZones.Count].G;
-					            profileData[index++] = (byte)
-										                   m_sensorSettings.ColourZones[
-											                   (i + 2) % this.m_sensorSettings.ColourZones.Count].B;
+					            profileData[index++] = m_sensorSettings.ColourZones[(i + 2) % this.m_sensorSettings.ColourZones.Count].R;
+					            profileData[index++] = m_sensorSettings.ColourZones[(i + 2) % this.m_sensorSettings.ColourZones.Count].G;
+					            profileData[index++] = m_sensorSettings.ColourZones[(i + 2) % this.m_sensorSettings.ColourZones.Count].B;
 					            
                                 index += 28;
 						    }
@@ -1328,9 +1311,7 @@ namespace RAT6P {
         /// </summary>
         private void UpdateProfileDataForRotax(byte[] profileData, int index)
         {
-            byte angleVal = (byte)m_sensorSettings.SensorData.Rotax.Angle;
-
-            profileData[index] = angleVal;
+            profileData[index] = (byte)m_sensorSettings.SensorData.Rotax.Angle;
         }
 
         /// <summary>
@@ -1359,10 +1340,8 @@ namespace RAT6P {
                         if (buttonId == m_featureMappingButtons[featureAssignment]) {
                             profileData[i] = functionCodes[featureId];
                             if (featureId == Id.DpiCycling) {
-                                var yVal = m_sensorSettings.PrecisionAim.Value.YAxis;
-                                profileData[i + 1] = (Convert.ToByte(yVal / 100));
-                                var xVal = m_sensorSettings.PrecisionAim.Value.XAxis;
-                                profileData[i + 2] = (Convert.ToByte(xVal / 100));
+                                profileData[i + 1] = Convert.ToByte(m_sensorSettings.PrecisionAim.Value.YAxis / 100);
+                                profileData[i + 2] = Convert.ToByte(m_sensorSettings.PrecisionAim.Value.XAxis / 100);
                             }
                             assignedFeatureMappingButtonIds.Add(buttonId);
                         }
@@ -1429,7 +1408,7 @@ namespace RAT6P {
         /// the mapping, so the command is removed from that control.
         /// </summary>
         private void UpdateProgrammingPage(List<ButtonId> assignedProgrammingButtonIds, List<ButtonId> assignedFeatureMappingButtonIds) {
-            foreach (var buttonId in assignedProgrammingButtonIds.AsQueryable().Intersect(assignedFeatureMappingButtonIds)) {
+            foreach (var buttonId in assignedProgrammingButtonIds.Intersect(assignedFeatureMappingButtonIds)) {
                 ProfileOperations.RemoveCommandFromControl(ControlAssignments[(int)buttonId].Id, (uint)ControlAssignments[(int)buttonId].Band);
             }
         }
@@ -1439,7 +1418,7 @@ namespace RAT6P {
         /// the command, so the feature mapped to that button is unassigned.
         /// </summary>
         private void UpdateProfileSettingPage(List<ButtonId> assignedProgrammingButtonIds, List<ButtonId> assignedFeatureMappingButtonIds) {
-            foreach (var buttonId in assignedProgrammingButtonIds.AsQueryable().Intersect(assignedFeatureMappingButtonIds))
+            foreach (var buttonId in assignedProgrammingButtonIds.Intersect(assignedFeatureMappingButtonIds))
             {
                 foreach (Id featureId in Enum.GetValues(typeof(Id))) {
                     byte featureAssignment = m_sensorSettings.FeatureMap.GetFeatureAssignment(featureId);
